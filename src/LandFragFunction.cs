@@ -312,19 +312,19 @@ namespace LandFragTools
         // Statistics are computed only after all tiles are written, so the histogram covers the
         // whole raster. The COM reference is then released to free the dataset handle.
         RefreshRasterStats(frag);
-        Marshal.ReleaseComObject(frag);
+        if (Marshal.IsComObject(frag)) Marshal.ReleaseComObject(frag);
       }
 
       if (pf != null)
       {
         RefreshRasterStats(pf);
-        Marshal.ReleaseComObject(pf);
+        if (Marshal.IsComObject(pf)) Marshal.ReleaseComObject(pf);
       }
 
       if (pff != null)
       {
         RefreshRasterStats(pff);
-        Marshal.ReleaseComObject(pff);
+        if (Marshal.IsComObject(pff)) Marshal.ReleaseComObject(pff);
       }
 
       // Outputs are added to the map only when the environment asks for it, and this happens
@@ -692,11 +692,11 @@ namespace LandFragTools
       rstUniqueValueRenderer.set_Label(0, 1, "Core");
       rstUniqueValueRenderer.set_Symbol(0, 1, MakeColorSymbol(0, 102, 0));
       // Define the third class: Set the color map Value for this class
-      rstUniqueValueRenderer.AddValue(0, 2, 2);
+      rstUniqueValueRenderer.AddValue(0, 2, 3);
       rstUniqueValueRenderer.set_Label(0, 2, "Perforated");
       rstUniqueValueRenderer.set_Symbol(0, 2, MakeColorSymbol(255, 255, 0));
       // Define the fourth class: Set the color map Value for this class
-      rstUniqueValueRenderer.AddValue(0, 3, 3);
+      rstUniqueValueRenderer.AddValue(0, 3, 2);
       rstUniqueValueRenderer.set_Label(0, 3, "Edge");
       rstUniqueValueRenderer.set_Symbol(0, 3, MakeColorSymbol(255, 179, 191));
       // Define the fifth class: Set the color map Value for this class
