@@ -66,8 +66,10 @@ namespace LandFragTools.Tests
             Execute(WriteInput(FragAnalyzerTests.Landscape), "3", "0", frag, pf, pff);
 
             Assert.Equal(FragAnalyzerTests.LandscapeClasses, ReadGrid(frag));
-            Assert.Equal(new[] { 67, 67, 17, -128 }, new[] { ReadGrid(pf)[0][3], ReadGrid(pf)[1][3], ReadGrid(pf)[2][5], ReadGrid(pf)[4][5] });
-            Assert.Equal(new[] { 67, 70, 0, -128 }, new[] { ReadGrid(pff)[0][3], ReadGrid(pff)[1][3], ReadGrid(pff)[2][5], ReadGrid(pff)[4][5] });
+            int[][] pfGrid = ReadGrid(pf);
+            int[][] pffGrid = ReadGrid(pff);
+            Assert.Equal(new[] { 67, 67, 17, -128 }, new[] { pfGrid[0][3], pfGrid[1][3], pfGrid[2][5], pfGrid[4][5] });
+            Assert.Equal(new[] { 67, 70, 0, -128 }, new[] { pffGrid[0][3], pffGrid[1][3], pffGrid[2][5], pffGrid[4][5] });
             Assert.True(File.Exists(frag + ".stats"));
             Assert.Equal(new[] { frag, pf, pff }, Map.Layers.Select(layer => layer.Path));
             var legend = (RasterUniqueValueRenderer)Map.Layers[0].Renderer;
