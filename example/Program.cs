@@ -64,7 +64,8 @@ class Program
         tool.Execute(parameters, new CancelTrackerClass(), environment, messages);
         Console.WriteLine("Execute:");
         for (int index = 0; index < messages.Count; index++)
-            Console.WriteLine("  " + messages.GetMessage(index).Type + ": " + messages.GetMessage(index).Description);
+            if (messages.GetMessage(index).Type != esriGPMessageType.esriGPMessageTypeEmpty)
+                Console.WriteLine("  " + messages.GetMessage(index).Type + ": " + messages.GetMessage(index).Description);
 
         foreach (MapLayer layer in Map.Layers)
         {

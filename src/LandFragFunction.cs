@@ -63,9 +63,11 @@ namespace LandFragTools
 
       // Validate the parameters.
       IGeoProcessorSettings settings = (IGeoProcessorSettings)envMgr;
-      // Validation reruns against the parameter definitions. The messages object passed in is
-      // replaced by the validation result, so later aborts and errors go to that result.
-      messages = Validate(paramvalues, false, (IGPEnvironmentManager)envMgr);
+      // Validation reruns against the parameter definitions. Its messages are added to the ones
+      // passed in, so the caller sees them and the aborts and errors added later.
+      IGPMessages validation = Validate(paramvalues, false, (IGPEnvironmentManager)envMgr);
+      for (int index = 0; index < validation.Count; index++)
+        messages.Add(validation.GetMessage(index));
 
       // Stop before any output is created if validation reported an error or an abort.
       if (messages.MaxSeverity == esriGPMessageSeverity.esriGPMessageSeverityError)
@@ -121,21 +123,22 @@ namespace LandFragTools
         analysisWidth = Math.Min(1000, sourceWidth); 
         analysisHeight = Math.Min(1000, sourceHeight);
 
-        // Half the window, rounded up, is how far neighbouring tiles overlap. For example, window
-        // 5 gives (5-1)/2 = 2, and window 4 gives ceil(1.5) = 2.
+        // Half the window, rounded up, is how far a window reaches past its centre cell. For
+        // example, window 5 gives (5-1)/2 = 2, and window 4 gives ceil(1.5) = 2. Neighbouring tiles
+        // overlap by two radii, so each seam cell is whole in one of them.
         windowRadius = (int)Math.Ceiling((windowSize - 1) / 2.0);
         int chunkWidth;
         if (analysisWidth < sourceWidth)
         {
-          // Tiles advance by analysisWidth - windowRadius so that each one re-reads the overlap.
-          // For example, width 2500 and radius 2 give a step of 998, and floor(2500/998) = 2 full
-          // steps.
-          numColumns = (int) Math.Floor((double) sourceWidth / (double)(analysisWidth-windowRadius));
-          if ((sourceWidth % (analysisWidth - windowRadius)) != 0)
+          // Tiles advance by analysisWidth - 2 * windowRadius so that each one re-reads the
+          // overlap. For example, width 2500 and radius 2 give a step of 996, and
+          // floor(2500/996) = 2 full steps.
+          numColumns = (int) Math.Floor((double) sourceWidth / (double)(analysisWidth-2*windowRadius));
+          if ((sourceWidth % (analysisWidth - 2 * windowRadius)) != 0)
           {
             // The leftover columns plus the overlap give the width of the last, narrower tile. For
-            // example, 2500 % 998 = 504, so the chunk is 506 wide and three tiles are needed.
-            chunkWidth = windowRadius + sourceWidth % (analysisWidth - windowRadius);
+            // example, 2500 % 996 = 508, so the chunk is 512 wide and three tiles are needed.
+            chunkWidth = 2 * windowRadius + sourceWidth % (analysisWidth - 2 * windowRadius);
             colOverlap = numColumns + 1;
           }
           else
@@ -158,12 +161,12 @@ namespace LandFragTools
         if (analysisHeight < sourceHeight)
         {
           // Same tiling rule as for columns, applied to the height.
-          numRows = (int) Math.Floor((double) sourceHeight / (double)(analysisHeight-windowRadius));
-          if ((sourceHeight % (analysisHeight - windowRadius)) != 0)
+          numRows = (int) Math.Floor((double) sourceHeight / (double)(analysisHeight-2*windowRadius));
+          if ((sourceHeight % (analysisHeight - 2 * windowRadius)) != 0)
           {
             // The last tile height is the leftover rows plus the overlap. For example, height 1500
-            // and radius 2 give step 998, remainder 502 and a chunk of 504.
-            chunkHeight = windowRadius + sourceHeight % (analysisHeight - windowRadius);
+            // and radius 2 give step 996, remainder 504 and a chunk of 508.
+            chunkHeight = 2 * windowRadius + sourceHeight % (analysisHeight - 2 * windowRadius);
             rowOverlap = numRows + 1;
           }
           else
@@ -227,13 +230,13 @@ namespace LandFragTools
 
       try
       {
-        int rowIncrement = analysisHeight - windowRadius;
-        int colIncrement = analysisWidth - windowRadius;
+        int rowIncrement = analysisHeight - 2 * windowRadius;
+        int colIncrement = analysisWidth - 2 * windowRadius;
 
         // The progress bar total is in rows of analysis work, counted across all column tiles with
         // the repeated overlap rows included, and it is passed to the analyzer through the status
         // bar.
-        int totalBlocks = (sourceHeight + ((rowOverlap - 1) * windowRadius)) * colOverlap;
+        int totalBlocks = (sourceHeight + ((rowOverlap - 1) * 2 * windowRadius)) * colOverlap;
         if (appStatusBar != null)
           appStatusBar.ShowProgressBar("Analyzing landscape fragmentation...", 0, totalBlocks, 1, true);
 
@@ -277,18 +280,18 @@ namespace LandFragTools
             results = analyzer.Analyze(data, trackcancel, appStatusBar);
 
             // Write the classfrag layer
-            WriteRasterData(frag, y, x, results.Frag);
+            WriteRasterData(frag, y, x, results.Frag, windowRadius);
 
             // Write the Pf and Pff Layers if desired
             if (pf != null)
             {
               // The Pf and Pff rasters are null when their optional outputs were left empty, and
               // then they are skipped.
-              WriteRasterData(pf, y, x, results.Pf);
+              WriteRasterData(pf, y, x, results.Pf, windowRadius);
             }
             if (pff != null)
             {
-              WriteRasterData(pff, y, x, results.Pff);
+              WriteRasterData(pff, y, x, results.Pff, windowRadius);
             }
 
             // The inner step uses rowIncrement, which is derived from analysisHeight.
@@ -301,8 +304,12 @@ namespace LandFragTools
       catch (Exception ex)
       {
         // A failure in any tile aborts the run. Outputs already partly written are left as they
-        // are, and their stats are not refreshed.
+        // are, and their stats are not refreshed. They are released and the progress bar hidden.
         messages.AddAbort(ex.Message);
+        if (appStatusBar != null)
+          appStatusBar.HideProgressBar();
+        foreach (IRaster output in new IRaster[] { frag, pf, pff })
+          if (output != null && Marshal.IsComObject(output)) Marshal.ReleaseComObject(output);
         return;
       }
 
@@ -488,29 +495,38 @@ namespace LandFragTools
       return outputRaster;
     }
 
-    private void WriteRasterData(IRaster raster, int x, int y, Array data)
+    private void WriteRasterData(IRaster raster, int x, int y, Array data, int windowRadius)
     {
       IPnt size;
       int width;
       int height;
 
+      // A tile after the first skips its first windowRadius columns or rows: their windows reached
+      // past the tile, and the tile before it wrote them whole.
+      int skipX = x > 0 ? windowRadius : 0;
+      int skipY = y > 0 ? windowRadius : 0;
+
       // The width comes from dimension 0 and the height from dimension 1 of the analyzer's array,
       // matching the layout of pixel block data.
-      width = data.GetUpperBound(0) + 1;  
-      height = data.GetUpperBound(1) + 1;
+      width = data.GetUpperBound(0) + 1 - skipX;  
+      height = data.GetUpperBound(1) + 1 - skipY;
+      // Each column's rows lie next to each other, so a column of kept cells is copied at once.
+      Array cells = Array.CreateInstance(data.GetType().GetElementType(), width, height);
+      for (int col = 0; col < width; col++)
+        Array.Copy(data, (col + skipX) * (height + skipY) + skipY, cells, col * height, height);
 
       size = new DblPntClass();
       size.SetCoords(width, height);
 
       // A new block sized to the result is used, so narrow edge tiles write only their own cells.
       IPixelBlock3 pixelBlock = (IPixelBlock3) raster.CreatePixelBlock(size);
-      pixelBlock.set_PixelData(0, data);
+      pixelBlock.set_PixelData(0, cells);
 
       // Instead of IRaster3.Write use IRasterEdit.Write if your output is a colormapped raster.
       IRasterEdit rasterEdit = (IRasterEdit)raster;
 
       // size is reused here as the top-left write position, not as a size.
-      size.SetCoords(x, y);
+      size.SetCoords(x + skipX, y + skipY);
       rasterEdit.Write(size, (IPixelBlock)pixelBlock);
 
     }

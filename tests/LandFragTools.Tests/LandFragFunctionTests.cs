@@ -106,7 +106,9 @@ namespace LandFragTools.Tests
             IGPFunction tool = Tool(out IArray parameters, WriteInput(FragAnalyzerTests.Landscape), windowSize, edgeBias, frag);
 
             Assert.Equal(esriGPMessageSeverity.esriGPMessageSeverityError, tool.Validate(parameters, true, _environment).MaxSeverity);
-            tool.Execute(parameters, new CancelTrackerClass(), _environment, new GPMessagesClass());
+            var messages = new GPMessagesClass();
+            tool.Execute(parameters, new CancelTrackerClass(), _environment, messages);
+            Assert.Equal(esriGPMessageSeverity.esriGPMessageSeverityError, messages.MaxSeverity);
             Assert.False(File.Exists(frag));
         }
 
@@ -135,6 +137,21 @@ namespace LandFragTools.Tests
             Execute(WriteInput(rows), "3", "0", frag);
 
             Assert.Equal(rows.Select(row => row.Select(v => v < 0 ? -128 : 1)), ReadGrid(frag));
+        }
+
+        [Fact]
+        public void ClassifiesCellsAtTileSeamsAsInOneBlock()
+        {
+            // 1003 by 1003 cells make four tiles. Every cell, seams included, gets the class that
+            // analysing the whole grid at once gives it.
+            var random = new Random(7);
+            int[][] rows = Enumerable.Range(0, 1003).Select(_ => Enumerable.Range(0, 1003).Select(_ => random.Next(5) < 3 ? 1 : 0).ToArray()).ToArray();
+            string frag = Path.Combine(_folder, "frag");
+
+            Execute(WriteInput(rows), "5", "0", frag);
+
+            sbyte[,] whole = new FragAnalyzer(5, 0f, false, false).Analyze(FragAnalyzerTests.Grid(rows, v => v), new CancelTrackerClass(), null).Frag;
+            Assert.Equal(Enumerable.Range(0, 1003).Select(row => Enumerable.Range(0, 1003).Select(column => (int)whole[column, row])), ReadGrid(frag));
         }
     }
 }
