@@ -86,9 +86,9 @@ namespace LandFragTools
       int analysisHeight;
       int windowRadius;
       int numColumns;
-      int colOverlap;
+      int numColumnTiles;
       int numRows;
-      int rowOverlap;
+      int numRowTiles;
       IPixelBlock3 pixelBlockRightEdge;
       IPixelBlock3 pixelBlockBottomEdge;
       IPixelBlock3 pixelBlockSEEdge;
@@ -139,20 +139,20 @@ namespace LandFragTools
             // The leftover columns plus the overlap give the width of the last, narrower tile. For
             // example, 2500 % 996 = 508, so the chunk is 512 wide and three tiles are needed.
             chunkWidth = 2 * windowRadius + sourceWidth % (analysisWidth - 2 * windowRadius);
-            colOverlap = numColumns + 1;
+            numColumnTiles = numColumns + 1;
           }
           else
           {
             // With no remainder, every tile is full width and no narrow tile is allocated.
             chunkWidth = analysisWidth;
-            colOverlap = numColumns;
+            numColumnTiles = numColumns;
           }
         }
         else
         {
           // A source no wider than 1000 fits in one tile. numColumns = 0 keeps the edge-block
           // selection below from ever matching.
-          colOverlap = 1;
+          numColumnTiles = 1;
           numColumns = 0;
           chunkWidth = analysisWidth;
         }
@@ -167,19 +167,19 @@ namespace LandFragTools
             // The last tile height is the leftover rows plus the overlap. For example, height 1500
             // and radius 2 give step 996, remainder 504 and a chunk of 508.
             chunkHeight = 2 * windowRadius + sourceHeight % (analysisHeight - 2 * windowRadius);
-            rowOverlap = numRows + 1;
+            numRowTiles = numRows + 1;
           }
           else
           {
             chunkHeight = analysisHeight;
-            rowOverlap = numRows;
+            numRowTiles = numRows;
           }
         }
         else
         {
           // A source no taller than 1000 is read as a single tile row. numRows = 0 disables
           // bottom-edge selection.
-          rowOverlap = 1;
+          numRowTiles = 1;
           numRows = 0;
           chunkHeight = analysisHeight;
         }
@@ -236,26 +236,25 @@ namespace LandFragTools
         // The progress bar total is in rows of analysis work, counted across all column tiles with
         // the repeated overlap rows included, and it is passed to the analyzer through the status
         // bar.
-        int totalBlocks = (sourceHeight + ((rowOverlap - 1) * 2 * windowRadius)) * colOverlap;
+        int totalBlocks = (sourceHeight + ((numRowTiles - 1) * 2 * windowRadius)) * numColumnTiles;
         if (appStatusBar != null)
           appStatusBar.ShowProgressBar("Analyzing landscape fragmentation...", 0, totalBlocks, 1, true);
 
-        int y = 0;
-        // The outer loop runs colOverlap times and advances y by colIncrement. The inner loop runs
-        // rowOverlap times and advances x by rowIncrement. The counts and steps are paired this
-        // way on purpose, so change them together.
-        for (int row = 0; row < colOverlap; row++)
+        int x = 0;
+        // The outer loop steps across the column tiles, advancing x by colIncrement. The inner loop
+        // steps down the row tiles, advancing y by rowIncrement.
+        for (int column = 0; column < numColumnTiles; column++)
         {
-          int x = 0;
-          for (int column = 0; column < rowOverlap; column++)
+          int y = 0;
+          for (int row = 0; row < numRowTiles; row++)
           {
             IPixelBlock3 currentBlock;
             // The last outer pass takes the narrow block. Where it meets the last inner pass, it
             // takes the corner block. The numColumns > 0 and numRows > 0 guards keep single-tile
             // sources on the full block.
-            if (row == numColumns && numColumns > 0)
+            if (column == numColumns && numColumns > 0)
             {
-              if (column == numRows)
+              if (row == numRows)
               {
                 currentBlock = pixelBlockSEEdge;
               }
@@ -264,7 +263,7 @@ namespace LandFragTools
                 currentBlock = pixelBlockRightEdge;
               }
             }
-            else if (column == numRows && numRows > 0)
+            else if (row == numRows && numRows > 0)
             {
               currentBlock = pixelBlockBottomEdge;
             }
@@ -274,31 +273,31 @@ namespace LandFragTools
             }
 
             // Read each block of data
-            Array data = ReadRasterData(input, y, x, currentBlock);
+            Array data = ReadRasterData(input, x, y, currentBlock);
 
             // Analyze the fragmentation of the landscape
             results = analyzer.Analyze(data, trackcancel, appStatusBar);
 
             // Write the classfrag layer
-            WriteRasterData(frag, y, x, results.Frag, windowRadius);
+            WriteRasterData(frag, x, y, results.Frag, windowRadius);
 
             // Write the Pf and Pff Layers if desired
             if (pf != null)
             {
               // The Pf and Pff rasters are null when their optional outputs were left empty, and
               // then they are skipped.
-              WriteRasterData(pf, y, x, results.Pf, windowRadius);
+              WriteRasterData(pf, x, y, results.Pf, windowRadius);
             }
             if (pff != null)
             {
-              WriteRasterData(pff, y, x, results.Pff, windowRadius);
+              WriteRasterData(pff, x, y, results.Pff, windowRadius);
             }
 
             // The inner step uses rowIncrement, which is derived from analysisHeight.
-            x += rowIncrement;
+            y += rowIncrement;
           }
           // The outer step uses colIncrement, which is derived from analysisWidth.
-          y += colIncrement;
+          x += colIncrement;
         }
       }
       catch (Exception ex)
