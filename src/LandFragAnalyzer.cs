@@ -442,7 +442,6 @@ namespace LandFragTools
                 _pff = new sbyte[1, 1];
             }
 
-            CoverageValue covVal;
             int col;
             int row;
             int result;

@@ -50,7 +50,7 @@ namespace LandFragTools
     public LandFragFunction(IGPFunctionFactory factory)
     {
       // Create an IGPName object for the name of this tool - DisplayName, FullName etc.
-      _ToolName = factory.GetFunctionName(TOOL_NAME) as IGPName;
+      _ToolName = factory.GetFunctionName(TOOL_NAME);
     }
     #endregion Constructor
 
@@ -65,7 +65,7 @@ namespace LandFragTools
       IGeoProcessorSettings settings = (IGeoProcessorSettings)envMgr;
       // Validation reruns against the parameter definitions. Its messages are added to the ones
       // passed in, so the caller sees them and the aborts and errors added later.
-      IGPMessages validation = Validate(paramvalues, false, (IGPEnvironmentManager)envMgr);
+      IGPMessages validation = Validate(paramvalues, false, envMgr);
       for (int index = 0; index < validation.Count; index++)
         messages.Add(validation.GetMessage(index));
 
@@ -101,7 +101,7 @@ namespace LandFragTools
         int windowSize = analyzer.WindowSize;
 
         // Get the input raster
-        IGPValue inputVal = GetGPValue(paramvalues, 0);
+        IGPValue inputVal = GetGPValue(paramvalues, InputRasterParam);
         input = _Utils.DecodeRaster(inputVal);
         
         // Create output rasters
@@ -133,7 +133,7 @@ namespace LandFragTools
           // Tiles advance by analysisWidth - 2 * windowRadius so that each one re-reads the
           // overlap. For example, width 2500 and radius 2 give a step of 996, and
           // floor(2500/996) = 2 full steps.
-          numColumns = (int) Math.Floor((double) sourceWidth / (double)(analysisWidth-2*windowRadius));
+          numColumns = (int) Math.Floor((double) sourceWidth / (analysisWidth-2*windowRadius));
           if ((sourceWidth % (analysisWidth - 2 * windowRadius)) != 0)
           {
             // The leftover columns plus the overlap give the width of the last, narrower tile. For
@@ -161,7 +161,7 @@ namespace LandFragTools
         if (analysisHeight < sourceHeight)
         {
           // Same tiling rule as for columns, applied to the height.
-          numRows = (int) Math.Floor((double) sourceHeight / (double)(analysisHeight-2*windowRadius));
+          numRows = (int) Math.Floor((double) sourceHeight / (analysisHeight-2*windowRadius));
           if ((sourceHeight % (analysisHeight - 2 * windowRadius)) != 0)
           {
             // The last tile height is the leftover rows plus the overlap. For example, height 1500
@@ -485,10 +485,10 @@ namespace LandFragTools
 
         // The output copies the template's extent, cell size, dimensions and spatial reference, so
         // tile offsets map one to one onto the input.
-        IRasterDataset rasterDataset = CreateRasterDataset(rasterWorkspacePath, rasterDatasetName, rProps.Extent, origin, columnCount, rowCount, cellsizeX, cellsizeY, numBands, pixelType, spatialReference, true) as IRasterDataset;
+        IRasterDataset rasterDataset = CreateRasterDataset(rasterWorkspacePath, rasterDatasetName, rProps.Extent, origin, columnCount, rowCount, cellsizeX, cellsizeY, numBands, pixelType, spatialReference, true);
         outputRaster = rasterDataset.CreateDefaultRaster();
 
-        ((IRasterProps) outputRaster).NoDataValue = 128-256; //  Smallest value for a signed 8-bit raster
+        ((IRasterProps) outputRaster).NoDataValue = -128; //  Smallest value for a signed 8-bit raster
      }
 
       return outputRaster;
@@ -567,7 +567,7 @@ namespace LandFragTools
         
         // cellSize is set but not passed to the geodatabase creation call. The cell size there
         // comes from the extent, width and height set below.
-        IPnt cellSize = new PntClass() as IPnt;
+        IPnt cellSize = new PntClass();
         cellSize.X = cellSizeX;
         cellSize.Y = cellSizeY;
 
@@ -580,7 +580,7 @@ namespace LandFragTools
         IRasterDef rasterDef = new RasterDef() as IRasterDef;
         rasterDef.SpatialReference = spatialReference;
 
-        outRasterDataset = pRasWorkspaceEx.CreateRasterDataset(datasetName, numBands, pixelType, pRasStorageDef as IRasterStorageDef, "", rasterDef as IRasterDef, null);
+        outRasterDataset = pRasWorkspaceEx.CreateRasterDataset(datasetName, numBands, pixelType, pRasStorageDef, "", rasterDef, null);
        
         IRaster raster;
         IRasterProps pRasterProps;
@@ -597,12 +597,12 @@ namespace LandFragTools
         pRasterProps.Height = rowCount;
         pRasterProps.NoDataValue = -128;
 
-        blockSize = new PntClass() as IPnt;
+        blockSize = new PntClass();
         blockSize.SetCoords(columnCount, rowCount);
 
         // The block spans every column and row, so its memory grows with the full output size.
-        pPixelBlock = (IPixelBlock3) raster.CreatePixelBlock(blockSize) as IPixelBlock3;
-        pnt = new PntClass() as IPnt;
+        pPixelBlock = (IPixelBlock3) raster.CreatePixelBlock(blockSize);
+        pnt = new PntClass();
         pnt.SetCoords(0,0);
         IRasterEdit rasterEdit = (IRasterEdit) raster;
         rasterEdit.Write(pnt, (IPixelBlock)pPixelBlock);
@@ -690,7 +690,7 @@ namespace LandFragTools
     private IRasterRenderer MakeFragRenderer()
     {
       // Create the renderer.
-      RasterUniqueValueRenderer rstUniqueValueRenderer = new RasterUniqueValueRendererClass() as RasterUniqueValueRenderer;
+      RasterUniqueValueRenderer rstUniqueValueRenderer = new RasterUniqueValueRendererClass();
 
       // For a discrete set of predefined values
       // You need one heading for each column in the Unique Value renderer UI.
@@ -728,8 +728,8 @@ namespace LandFragTools
 
     private ISymbol MakeColorSymbol(byte r, byte g, byte b)
     {
-      ISimpleFillSymbol fillSymbol = new SimpleFillSymbolClass() as ISimpleFillSymbol;
-      IRgbColor rgb = new RgbColorClass() as IRgbColor;
+      ISimpleFillSymbol fillSymbol = new SimpleFillSymbolClass();
+      IRgbColor rgb = new RgbColorClass();
       rgb.Red = r;
       rgb.Green = g;
       rgb.Blue = b;
@@ -865,7 +865,7 @@ namespace LandFragTools
         pGPLongType.Value = 5;
         pWindowSizeParameter.Value = (IGPValue) pGPLongType;
 
-        IGPNumericDomain pWindowSizeDomain = new GPNumericDomainClass() as IGPNumericDomain;
+        IGPNumericDomain pWindowSizeDomain = new GPNumericDomainClass();
         pWindowSizeDomain.AllowEmpty = false;
         // The window size must be from 3 to 511 inclusive, so windowRadius is from 1 to 255 and
         // stays well below the 1000-cell tile size.
@@ -877,7 +877,7 @@ namespace LandFragTools
 
         parameters.Add(pWindowSizeParameter);
 
-        IGPParameterEdit3 pEdgeBiasParameter = new GPParameterClass() as IGPParameterEdit3;
+        IGPParameterEdit3 pEdgeBiasParameter = new GPParameterClass();
         pEdgeBiasParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
         pEdgeBiasParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
         pEdgeBiasParameter.Name = "in_edgebias";
@@ -899,7 +899,7 @@ namespace LandFragTools
 
         parameters.Add(pEdgeBiasParameter);
 
-        IGPParameterEdit3 pOutputClassFragParameter = new GPParameterClass() as IGPParameterEdit3;
+        IGPParameterEdit3 pOutputClassFragParameter = new GPParameterClass();
         pOutputClassFragParameter.DataType = new GPRasterLayerTypeClass();
         pOutputClassFragParameter.Value = new GPRasterLayerClass();
         pOutputClassFragParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
@@ -909,7 +909,7 @@ namespace LandFragTools
         pOutputClassFragParameter.Enabled = true;  
         parameters.Add(pOutputClassFragParameter);
 
-        IGPParameterEdit3 pOutputPFParameter = new GPParameterClass() as IGPParameterEdit3;
+        IGPParameterEdit3 pOutputPFParameter = new GPParameterClass();
         pOutputPFParameter.DataType = new GPRasterLayerTypeClass();
         pOutputPFParameter.Value = new GPRasterLayerClass();
         // Optional outputs. Leaving them empty skips both their computation and their files.
@@ -920,7 +920,7 @@ namespace LandFragTools
         pOutputPFParameter.Enabled = true; 
         parameters.Add(pOutputPFParameter);
 
-        IGPParameterEdit3 pPfpOutputPFFParameter = new GPParameterClass() as IGPParameterEdit3;
+        IGPParameterEdit3 pPfpOutputPFFParameter = new GPParameterClass();
         pPfpOutputPFFParameter.DataType = new GPRasterLayerTypeClass();
         pPfpOutputPFFParameter.Value = new GPRasterLayerClass();
         pPfpOutputPFFParameter.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
@@ -943,10 +943,10 @@ namespace LandFragTools
     /// <returns>A message object.</returns>
     public IGPMessages Validate(IArray paramvalues, bool updateValues, IGPEnvironmentManager envMgr)
     {
-      GPUtilities pUtils = new GPUtilities() as GPUtilities;
+      GPUtilities pUtils = new GPUtilities();
       // The same value is passed for both update arguments, and the parameter definitions are
       // rebuilt on each call.
-      return pUtils.InternalValidate(this.ParameterInfo as IArray, paramvalues, updateValues, (bool)updateValues, (IGPEnvironmentManager)envMgr);
+      return pUtils.InternalValidate(this.ParameterInfo, paramvalues, updateValues, updateValues, envMgr);
     }
     #endregion
   }

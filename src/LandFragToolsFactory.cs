@@ -84,7 +84,7 @@ namespace LandFragTools
             IEnumGPName esriEnumGPName = new EnumGPNameClass();
             IArray enumArray = esriEnumGPName as IArray;
             // Names listed here should match those GetFunction accepts.
-            enumArray.Add(BuildGPName("ClassifyFrag") as IGPName);
+            enumArray.Add(BuildGPName("ClassifyFrag"));
             return esriEnumGPName;
         }
 
@@ -114,7 +114,7 @@ namespace LandFragTools
                 description = "Description for new tool.";
             }
 
-            IGPName gpname = new GPFunctionNameClass() as IGPName;
+            IGPName gpname = new GPFunctionNameClass();
             gpname.Category = category;
             gpname.Name = name;
             gpname.DisplayName = displayname;
