@@ -148,7 +148,7 @@ namespace LandFragTools
                 // For an odd window size the centre cell sits in the middle. For example, with
                 // size 5 and centre column 10, the window covers columns 8 to 12.
                 int dataRowTop = inputCenterRow - (_windowSize - 1) / 2;
-                int dataColCenter = inputCenterCol - (_windowSize - 1) / 2;
+                int dataColLeft = inputCenterCol - (_windowSize - 1) / 2;
                 int dataRow;
                 int dataCol;
 
@@ -176,14 +176,14 @@ namespace LandFragTools
                     }
                     // Now we position the data at the oldCenterCol + deltaCol 
                     // column. In this case that column is always the old right 
-                    // edge (dataColCenter + _windowSize) of the window.
+                    // edge (dataColLeft + _windowSize) of the window.
                 }
 
                 // Fill the remaining columns normally. We always start at the 
-                // left edge (dataColCenter) of the window.
+                // left edge (dataColLeft) of the window.
                 for (windowCol = startCol; windowCol < _windowSize; windowCol++)
                 {
-                    dataCol = dataColCenter + windowCol;
+                    dataCol = dataColLeft + windowCol;
 
                     // Optimize column bounds checking:
                     // In the greater scheme of things, the comparison of booleans 
@@ -259,8 +259,8 @@ namespace LandFragTools
             private double EvalPff()
             {
                 CoverageValue pixel0, pixel1;
-                int countCov = 0;
-                int countPairs = 0;
+                int coveredCount = 0;
+                int coveredPairCount = 0;
 
 
                 for (int r = 0; r < _windowSize; r++)
@@ -273,22 +273,22 @@ namespace LandFragTools
                         if (c + 1 < _windowSize)
                         {
                             pixel1 = _windowData[c + 1, r];
-                            PffPairEval(pixel0, pixel1, ref countCov, ref countPairs);
+                            PffPairEval(pixel0, pixel1, ref coveredCount, ref coveredPairCount);
                         }
 
                         if (r + 1 < _windowSize)
                         {
                             pixel1 = _windowData[c, r + 1];
-                            PffPairEval(pixel0, pixel1, ref countCov, ref countPairs);
+                            PffPairEval(pixel0, pixel1, ref coveredCount, ref coveredPairCount);
                         }
                     }
                 }
 
-                if (countCov == 0)
+                if (coveredCount == 0)
                 {
                     return 0;
                 }
-                return 100.0 * countPairs / countCov;
+                return 100.0 * coveredPairCount / coveredCount;
             }
 
             /// <summary>
@@ -451,12 +451,12 @@ namespace LandFragTools
                 case TypeCode.SByte:
                     // For signed integer and floating types, negative values are NoData, 0 is
                     // uncovered and positive values are covered.
-                    sbyte S_Null = Convert.ToSByte(0);
+                    sbyte S_Not = Convert.ToSByte(0);
                     for (row = 0; row < _rows; row++)
                     {
                         for (col = 0; col < _cols; col++)
                         {
-                            result = Convert.ToSByte(inputData.GetValue(col, row)).CompareTo(S_Null);
+                            result = Convert.ToSByte(inputData.GetValue(col, row)).CompareTo(S_Not);
                             if (result < 0)
                             {
                                 _coverage[col, row] = CoverageValue.NoData;
@@ -659,7 +659,7 @@ namespace LandFragTools
 
             int r;
             int c;
-            AnalysisWindow A = new AnalysisWindow(_windowSize);
+            AnalysisWindow window = new AnalysisWindow(_windowSize);
 
             InitArrays(inputData);
 
@@ -686,32 +686,32 @@ namespace LandFragTools
                             _class[c, r] = 0;
                             if (_outputPf || _outputPff)
                             {
-                                A.Fill(_coverage, c, r);
+                                window.Fill(_coverage, c, r);
                                 if (_outputPf)
                                 {
                                     // Convert.ToSByte rounds a double to the nearest integer,
                                     // sending halves to the even neighbour. It would throw above
                                     // 127, but percentages stay at or below 100.
-                                    _pf[c, r] = Convert.ToSByte(A.GetPf());
+                                    _pf[c, r] = Convert.ToSByte(window.GetPf());
                                 }
                                 if (_outputPff)
                                 {
-                                    _pff[c, r] = Convert.ToSByte(A.GetPff());
+                                    _pff[c, r] = Convert.ToSByte(window.GetPff());
                                 }
                             }
                             break;
                         case CoverageValue.Covered:
-                            A.Fill(_coverage, c, r);
+                            window.Fill(_coverage, c, r);
                             // GetClass runs before the Get calls below, so their values may
                             // already be cached from computing the class.
-                            _class[c, r] = Convert.ToSByte(A.GetClass(_edgeBias));
+                            _class[c, r] = Convert.ToSByte(window.GetClass(_edgeBias));
                             if (_outputPf)
                             {
-                                _pf[c, r] = Convert.ToSByte(A.GetPf());
+                                _pf[c, r] = Convert.ToSByte(window.GetPf());
                             }
                             if (_outputPff)
                             {
-                                _pff[c, r] = Convert.ToSByte(A.GetPff());
+                                _pff[c, r] = Convert.ToSByte(window.GetPff());
                             }
                             break;
                     }

@@ -861,9 +861,9 @@ namespace LandFragTools
         pWindowSizeParameter.DisplayName = "Analysis Window Size";
         pWindowSizeParameter.Enabled = true;
         pWindowSizeParameter.DataType = new GPLongTypeClass();
-        IGPLong pGPLongType = new GPLongClass();
-        pGPLongType.Value = 5;
-        pWindowSizeParameter.Value = (IGPValue) pGPLongType;
+        IGPLong pWindowSizeValue = new GPLongClass();
+        pWindowSizeValue.Value = 5;
+        pWindowSizeParameter.Value = (IGPValue) pWindowSizeValue;
 
         IGPNumericDomain pWindowSizeDomain = new GPNumericDomainClass();
         pWindowSizeDomain.AllowEmpty = false;
@@ -920,15 +920,15 @@ namespace LandFragTools
         pOutputPFParameter.Enabled = true; 
         parameters.Add(pOutputPFParameter);
 
-        IGPParameterEdit3 pPfpOutputPFFParameter = new GPParameterClass();
-        pPfpOutputPFFParameter.DataType = new GPRasterLayerTypeClass();
-        pPfpOutputPFFParameter.Value = new GPRasterLayerClass();
-        pPfpOutputPFFParameter.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-        pPfpOutputPFFParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
-        pPfpOutputPFFParameter.Name = "out_percentpairscover";
-        pPfpOutputPFFParameter.DisplayName = "Output Percent Connectivty Raster";
-        pPfpOutputPFFParameter.Enabled = true; 
-        parameters.Add(pPfpOutputPFFParameter);
+        IGPParameterEdit3 pOutputPFFParameter = new GPParameterClass();
+        pOutputPFFParameter.DataType = new GPRasterLayerTypeClass();
+        pOutputPFFParameter.Value = new GPRasterLayerClass();
+        pOutputPFFParameter.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+        pOutputPFFParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
+        pOutputPFFParameter.Name = "out_percentpairscover";
+        pOutputPFFParameter.DisplayName = "Output Percent Connectivty Raster";
+        pOutputPFFParameter.Enabled = true; 
+        parameters.Add(pOutputPFFParameter);
 
         return parameters;
       }  
